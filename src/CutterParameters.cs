@@ -1,0 +1,13 @@
+#nullable enable
+
+namespace JewelKit
+{
+    /// <summary>
+    /// Input parameters for cutter creation.
+    /// </summary>
+    public sealed class CutterParameters
+    {
+        /// <summary>Gets or sets the cutter length in millimeters (valid range 5–100 mm).</summary>
+        public double LengthMm { get; set; } = 20.0;
+    }
+}
