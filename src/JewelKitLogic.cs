@@ -715,12 +715,12 @@ namespace JewelKit
             double bottomOuterHalfW = topOuterHalfW * taperFactor;
             double bottomOuterHalfD = topOuterHalfD * taperFactor;
 
-            // Here the top inner outline is the tapered one and the bottom inner outline is not.
-            // This is the reverse of the emerald builder.
-            double topInnerHalfW = (gemHalfW + gap) * taperFactor;
-            double topInnerHalfD = (gemHalfD + gap) * taperFactor;
-            double bottomInnerHalfW = gemHalfW + gap;
-            double bottomInnerHalfD = gemHalfD + gap;
+            // The top inner outline is the gem plus the gap and the bottom inner outline is
+            // tapered, as in the round and emerald builders.
+            double topInnerHalfW = gemHalfW + gap;
+            double topInnerHalfD = gemHalfD + gap;
+            double bottomInnerHalfW = (gemHalfW + gap) * taperFactor;
+            double bottomInnerHalfD = (gemHalfD + gap) * taperFactor;
 
             double tol = doc.ModelAbsoluteTolerance;
 
@@ -1219,10 +1219,10 @@ namespace JewelKit
 
             double dimX = bbox.Max.X - bbox.Min.X;
             double dimY = bbox.Max.Y - bbox.Min.Y;
-            // Width is always the longer XY side and depth the shorter, so the box orientation
-            // does not matter. Axis-aligned stones are assumed.
-            double gemWidth = Math.Max(dimX, dimY);
-            double gemDepth = Math.Min(dimX, dimY);
+            // Width is the X extent and depth the Y extent, as the builders lay them out.
+            // Axis-aligned stones are assumed.
+            double gemWidth = dimX;
+            double gemDepth = dimY;
             double gemHeight = bbox.Max.Z - bbox.Min.Z;
             var gemCenter = bbox.Center;
 
@@ -1255,7 +1255,9 @@ namespace JewelKit
 
                 if (bezelBrep == null)
                 {
-                    // Fallback 1: Using projection heights with entered parameters
+                    // Fallback 1: Using projection heights with entered parameters; built from
+                    // Z 0 downwards, so it is centred on the gem like a manual build.
+                    isAutoHeight = false;
                     double fallbackTotalHeightMm = gemHeight / mmScale
                         + parameters.TopOffsetMm + parameters.BottomOffsetMm;
 
