@@ -39,6 +39,7 @@ namespace JewelKit
         private Button wearCheckButton;
         private Button weightButton;
         private Button createMeshButton;   // NEW: 3D printing mesh creation
+        private Label stepStatusLabel;
 
         // ── Stone shape + single gem import ──────────────────────────
         private ComboBox gemShapeInput;
@@ -707,7 +708,55 @@ namespace JewelKit
             return null;
         }
 
-        private void CreateProngButton_Click(object sender, EventArgs e) { }
+        private void CreateProngButton_Click(object sender, EventArgs e)
+        {
+            var doc = RhinoDoc.ActiveDoc;
+            if (doc == null) return;
+
+            var gemId = FindGemObject(doc);
+            if (gemId == Guid.Empty)
+            {
+                MessageBox.Show("No gem found. Place a gem first.", "JewelKit");
+                return;
+            }
+
+            var parameters = new ProngParameters
+            {
+                GemId = gemId,
+                Shape = ReadGemShape(doc, gemId) ?? StoneShape.Round,
+                ProngCount = int.Parse(prongCountInput.Items[prongCountInput.SelectedIndex].Text),
+                ProngDiameterMm = prongDiameterInput.Value,
+                ProngHeightMm = prongHeightInput.Value
+            };
+
+            uint undoRecord = doc.BeginUndoRecord("JewelKit Create Prongs");
+            var result = settingStyleDropDown.SelectedIndex == 1
+                ? JewelKitLogic.BuildMartiniSetting(doc, doc.Objects.FindId(gemId).Geometry.GetBoundingBox(true), parameters)
+                : JewelKitLogic.CreateProngs(doc, parameters);
+            if (result.Success)
+            {
+                int layer = EnsureLayer(doc, Constants.Prongs);
+                foreach (var item in result.Value)
+                {
+                    string name = item.Index == 0 ? Constants.ProngGirdleRailName
+                        : item.Index == -1 ? Constants.ProngBaseRailName
+                        : Constants.ProngPrefix + item.Index;
+                    var id = doc.Objects.AddBrep(item.Geometry, new ObjectAttributes { LayerIndex = layer, Name = name });
+                    ObjectMetadata.Stamp(doc, id, ObjectMetadata.TypeProngs, item.Metadata);
+                }
+            }
+            doc.EndUndoRecord(undoRecord);
+
+            if (result.Success)
+            {
+                RhinoApp.WriteLine(result.Message);
+                doc.Views.Redraw();
+            }
+            else
+            {
+                MessageBox.Show(result.Message, "JewelKit");
+            }
+        }
 
         private void WearCheckButton_Click(object sender, EventArgs e)
         {
@@ -1475,7 +1524,12 @@ namespace JewelKit
 
 
         private void UpdateAllStepStatus()
-        { }
+        {
+            IsStep1Completed(out var railName);
+            IsStep2Completed(out var profileName);
+            IsStep3Completed(out var solidCount);
+            stepStatusLabel.Text = $"Rail: {railName} | Profile: {profileName} | Bands: {solidCount}";
+        }
 
         /// <summary>
         /// The fonts are shared across all panel instances and created once for the whole type.
@@ -1657,6 +1711,8 @@ namespace JewelKit
             var topProfileLabel = new Label { Text = "Shank Top", Width = labelWidth, VerticalAlignment = VerticalAlignment.Center, Font = StandardFont };
             var bottomProfileLabel = new Label { Text = "Shank Bottom", Width = labelWidth, VerticalAlignment = VerticalAlignment.Center, Font = StandardFont };
             var bandLabel = new Label { Text = "Create Shank", Width = labelWidth, VerticalAlignment = VerticalAlignment.Center, Font = StandardFont };
+            var statusLabel = new Label { Text = "Status", Width = labelWidth, VerticalAlignment = VerticalAlignment.Center, Font = StandardFont };
+            stepStatusLabel = new Label { VerticalAlignment = VerticalAlignment.Center, Font = StandardFont };
 
             var wLabel = new Label { Text = "W", VerticalAlignment = VerticalAlignment.Center, Font = StandardFont };
             var tLabel = new Label { Text = "T", VerticalAlignment = VerticalAlignment.Center, Font = StandardFont };
@@ -1724,6 +1780,11 @@ namespace JewelKit
                     new TableRow(
                         new TableCell(bandLabel, false),
                         new TableCell(createBandButton, true)
+                    ),
+
+                    new TableRow(
+                        new TableCell(statusLabel, false),
+                        new TableCell(stepStatusLabel, true)
                     )
                 }
             };
@@ -2104,7 +2165,7 @@ namespace JewelKit
                 }
             };
 
-            // The prong box is built but not added here, so it does not appear in the panel.
+            // The prong box follows the bezel box.
             var settingLayout = new StackLayout
             {
                 Orientation = Orientation.Vertical,
@@ -2114,7 +2175,8 @@ namespace JewelKit
                 Items =
                 {
                     new StackLayoutItem(libraryBox, false),
-                    new StackLayoutItem(bezelBox, false)
+                    new StackLayoutItem(bezelBox, false),
+                    new StackLayoutItem(prongBox, false)
                 }
             };
 

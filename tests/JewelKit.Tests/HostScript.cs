@@ -44,6 +44,13 @@ namespace JewelKit.Tests
             return line.Trim().Split(' ')[0];
         }
 
+        /// <summary>The number of the first text-screen item below the header line that holds the text.</summary>
+        public static string ItemAfter(string header)
+        {
+            var lines = TextScreen.Listing().Split('\n').SkipWhile(l => !l.Contains(header));
+            return lines.First(l => l.Trim().Length > 0 && char.IsDigit(l.Trim()[0])).Trim().Split(' ')[0];
+        }
+
         public RhinoObject[] OnLayer(string layer) => Doc.Objects.FindByLayer(layer) ?? Array.Empty<RhinoObject>();
 
         public RhinoObject Named(string name) => Doc.Objects.GetObjectList(new ObjectEnumeratorSettings()).Last(o => o.Attributes.Name == name);
