@@ -217,6 +217,7 @@ namespace Rhino.StandIn
             var parts = new List<string>();
             if (control is TextControl text && !string.IsNullOrEmpty(text.Text)) parts.Add(text.Text);
             if (!string.IsNullOrEmpty(control.ToolTip)) parts.Add(control.ToolTip);
+            if (control is Button { Image: not null }) parts.Add("[icon]");
             string line = string.Join(" — ", parts);
             string value = Value(control);
             if (value != null) line += (line.Length > 0 ? " " : "") + "= " + value;

@@ -148,13 +148,15 @@ namespace Rhino.Geometry
         /// <summary>
         /// Offsets a closed curve in the plane: a positive distance moves it outward (away from
         /// the region it encloses), a negative one inward, whatever its orientation. Each point
-        /// keeps its height above the plane. Null for an open or degenerate curve.
+        /// keeps its height above the plane. Loops where the offset would cross itself are cut off.
+        /// Null for an open or degenerate curve.
         /// </summary>
         public Curve[] Offset(Plane plane, double distance, double tolerance, CurveOffsetCornerStyle cornerStyle)
         {
             if (!IsClosed) return null;
             var points = WithoutRepeats(ToPoints());
             points.RemoveAt(points.Count - 1);
+            points = WithoutBacktracks(points, Math.Abs(distance));
             int n = points.Count;
             if (n < 3) return null;
 
@@ -218,6 +220,7 @@ namespace Rhino.Geometry
                     }
                 }
             }
+            result = WithoutLoops(result);
             result.Add(result[0]);
 
             var offset = result.Select(q => plane.PointAt(q.X, q.Y, q.Z));
@@ -423,6 +426,55 @@ namespace Rhino.Geometry
             int i = 0;
             while (i < lengths.Count - 2 && lengths[i + 1] < length) i++;
             return i;
+        }
+
+        /// <summary>
+        /// A closed ring of points (no repeated end) without the spikes where it turns back on
+        /// itself next to an edge shorter than the length, as small loops of an earlier offset do.
+        /// </summary>
+        private static List<Point3d> WithoutBacktracks(List<Point3d> points, double length)
+        {
+            for (int i = 0; i < points.Count && points.Count > 3; i++)
+            {
+                var e1 = points[i] - points[(i + points.Count - 1) % points.Count];
+                var e2 = points[(i + 1) % points.Count] - points[i];
+                if (e1 * e2 >= -0.9 * e1.Length * e2.Length || Math.Min(e1.Length, e2.Length) >= length) continue;
+                points.RemoveAt(i);
+                i = Math.Max(-1, i - 2);
+            }
+            return points;
+        }
+
+        /// <summary>
+        /// A closed ring of points (no repeated end) with its loops cut off: where two edges cross,
+        /// the shorter way round between them is replaced by the crossing point.
+        /// </summary>
+        private static List<Point3d> WithoutLoops(List<Point3d> points)
+        {
+            for (int i = 0; i < points.Count; i++)
+            {
+                int n = points.Count;
+                for (int k = 2; k <= n / 2; k++)
+                {
+                    int j = (i + k) % n;
+                    Vector3d r = points[(i + 1) % n] - points[i], s = points[(j + 1) % n] - points[j], q = points[j] - points[i];
+                    double cross = r.X * s.Y - r.Y * s.X;
+                    double t = (q.X * s.Y - q.Y * s.X) / cross, u = (q.X * r.Y - q.Y * r.X) / cross;
+                    if (!(t > 0 && t < 1 && u > 0 && u < 1)) continue;
+                    var crossing = points[i] + r * t;
+                    if (i + k < n) points.RemoveRange(i + 1, k);
+                    else
+                    {
+                        points.RemoveRange(i + 1, n - i - 1);
+                        points.RemoveRange(0, j + 1);
+                        i -= j + 1;
+                    }
+                    points.Insert(i + 1, crossing);
+                    i--;
+                    break;
+                }
+            }
+            return points;
         }
 
         /// <summary>The points with consecutive repeats removed.</summary>
