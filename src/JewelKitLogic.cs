@@ -610,9 +610,9 @@ namespace JewelKit
                 // padding, so the cylinder always passes through both ends.
                 double cylHeight = Math.Max(maxZ - minZ, Math.Abs(topZ - bottomZ) + tol * 10.0);
 
-                // The Cylinder base circle sits at the mid height, so the cylinder runs from there
-                // up by cylHeight. Its lower part relies on the padded span reaching the base.
-                var cylPlane = new Plane(new Point3d(center.X, center.Y, (minZ + maxZ) / 2.0), Vector3d.ZAxis);
+                // The Cylinder base circle sits at the padded bottom, so the cylinder runs from there
+                // up by cylHeight through the whole span.
+                var cylPlane = new Plane(new Point3d(center.X, center.Y, minZ), Vector3d.ZAxis);
                 var cylCircle = new Circle(cylPlane, innerRadius);
                 var innerCylinder = new Cylinder(cylCircle, cylHeight).ToBrep(true, true);
 
@@ -1477,10 +1477,11 @@ namespace JewelKit
             double lengthModel = parameters.LengthMm * mmScale;
             double halfLength = 0.5 * lengthModel;
 
-            // The cylinder starts at -L/2 on Y and runs along +Y, so it is centred on the world
-            // origin. Rails from CreateRingRail lie in the world ZX plane, so their axis is Y.
-            Point3d startPt = new Point3d(0.0, -halfLength, 0.0);
-            Plane cutterPlane = new Plane(startPt, Vector3d.YAxis);
+            // The cylinder starts L/2 behind the rail's centre and runs along the rail's normal,
+            // so it is centred on the rail. Rails from CreateRingRail lie in the world ZX plane at
+            // the origin, so their axis is Y.
+            Point3d startPt = railCircle.Center - railCircle.Normal * halfLength;
+            Plane cutterPlane = new Plane(startPt, railCircle.Normal);
             Circle cutterCircle = new Circle(cutterPlane, radius);
             // For example, a 20 mm length gives a span from Y=-10 to Y=+10 in millimetre units.
             Cylinder cylinder = new Cylinder(cutterCircle, lengthModel);
@@ -1699,7 +1700,7 @@ namespace JewelKit
 
         /// <summary>
         /// File3dm.Read takes a path, so the stream is written to a uniquely named temporary file
-        /// first. Any exception returns null.
+        /// first. Any exception is printed and returns null.
         /// </summary>
         private static GeometryBase LoadGeometryFromStream(Stream stream)
         {
@@ -1714,7 +1715,7 @@ namespace JewelKit
                 }
 
                 // Read-only parse of the .3dm file; no document is created or opened.
-                var file = File3dm.Read(tempPath);
+                using var file = File3dm.Read(tempPath);
                 if (file == null) return null;
 
                 // Preference order: first valid solid Brep, then first valid closed mesh, then any
@@ -1736,8 +1737,9 @@ namespace JewelKit
                 }
                 return null;
             }
-            catch
+            catch (Exception ex)
             {
+                RhinoApp.WriteLine("JewelKit: Failed to read gem master model - " + ex.Message);
                 return null;
             }
             finally

@@ -526,6 +526,7 @@ namespace JewelKit
                 return;
             }
 
+            uint undoRecord = 0;
             try
             {
                 // Prompt user to select rings to convert to mesh
@@ -555,7 +556,7 @@ namespace JewelKit
 
                 // One undo record covers every mesh made in this pass, so a single undo removes
                 // all of them.
-                uint undoRecord = doc.BeginUndoRecord("JewelKit Create Mesh");
+                undoRecord = doc.BeginUndoRecord("JewelKit Create Mesh");
                 int createdCount = 0;
 
                 for (int i = 0; i < go.ObjectCount; i++)
@@ -581,8 +582,8 @@ namespace JewelKit
                     }
                 }
 
-                // The record closes after the loop, but an exception from the logic jumps to the
-                // catch and leaves it open.
+                // The record closes after the loop; an exception from the logic closes it in the
+                // catch.
                 doc.EndUndoRecord(undoRecord);
 
                 if (createdCount > 0)
@@ -597,6 +598,7 @@ namespace JewelKit
             }
             catch (Exception ex)
             {
+                if (undoRecord != 0) doc.EndUndoRecord(undoRecord);
                 RhinoApp.WriteLine($"JewelKit: Mesh export error - {ex.Message}");
                 MessageBox.Show($"An error occurred: {ex.Message}", "JewelKit - Error");
             }
@@ -1051,9 +1053,8 @@ namespace JewelKit
             if (e.TheObject == null) return;
 
             int layerIndex = e.TheObject.Attributes.LayerIndex;
-            // The layer is resolved in the active document, which may not be the one that raised
-            // the event.
-            string layerName = layerIndex >= 0 ? RhinoDoc.ActiveDoc?.Layers[layerIndex]?.Name : null;
+            // The layer is resolved in the object's own document, which may not be the active one.
+            string layerName = layerIndex >= 0 ? e.TheObject.Document?.Layers[layerIndex]?.Name : null;
             if (layerName == "JK_RingRails" || layerName == "JK_Profiles" || layerName == "JK_Bands")
             {
                 // The refresh is posted to the UI thread, which keeps it out of the document event

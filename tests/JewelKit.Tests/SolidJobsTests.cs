@@ -63,6 +63,15 @@ namespace JewelKit.Tests
             Assert.Equal("JK_Band_Straight", ring.Attributes.Name);
             Assert.Equal("Ring", ring.Attributes.GetUserString("JK_Type"));
             Assert.EndsWith(";CutterId=" + cutter.Id, ring.Attributes.GetUserString("JK_Params"));
+
+            // With no rail, a drawn circle off the origin in the XY plane is used: the cutter
+            // stands on that circle, along its normal.
+            var drawn = new HostScript();
+            drawn.Doc.Objects.AddCircle(new Circle(new Plane(new Point3d(30, 5, 0), Vector3d.ZAxis), 8), new ObjectAttributes());
+            Assert.Contains("(used circle from layer", drawn.Run("JK_CreateCutter", "20"));
+            var drawnBox = drawn.Named("JK_Cutter_Hole").Geometry.GetBoundingBox(true);
+            Assert.True(drawnBox.Center.DistanceTo(new Point3d(30, 5, 0)) < 1e-6);
+            Assert.Equal(20, drawnBox.Max.Z - drawnBox.Min.Z, 6);
         }
 
         [Theory]

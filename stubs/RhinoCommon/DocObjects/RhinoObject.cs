@@ -10,8 +10,9 @@ namespace Rhino.DocObjects
     /// </summary>
     public class RhinoObject
     {
-        internal RhinoObject(int serial, GeometryBase geometry, ObjectAttributes attributes)
+        internal RhinoObject(RhinoDoc document, int serial, GeometryBase geometry, ObjectAttributes attributes)
         {
+            Document = document;
             Id = Guid.NewGuid();
             Serial = serial;
             Geometry = geometry;
@@ -19,6 +20,9 @@ namespace Rhino.DocObjects
         }
 
         public Guid Id { get; }
+
+        /// <summary>The document the object was added to.</summary>
+        public RhinoDoc Document { get; }
 
         public GeometryBase Geometry { get; }
 

@@ -9,7 +9,7 @@ using Rhino.Geometry;
 namespace Rhino.FileIO
 {
     /// <summary>The objects of a .3dm file that the stand-in can hold (its meshes).</summary>
-    public class File3dm
+    public class File3dm : IDisposable
     {
         private readonly List<File3dmObject> _objects = new List<File3dmObject>();
 
@@ -18,6 +18,9 @@ namespace Rhino.FileIO
         }
 
         public IReadOnlyList<File3dmObject> Objects => _objects;
+
+        /// <summary>Lets go of the objects read.</summary>
+        public void Dispose() => _objects.Clear();
 
         /// <summary>Reads the file; null when it cannot be read.</summary>
         public static File3dm Read(string path)

@@ -141,7 +141,7 @@ namespace Rhino.DocObjects.Tables
         private Guid Add(GeometryBase geometry, ObjectAttributes attributes)
         {
             if (geometry == null || !geometry.IsValid) return Guid.Empty;
-            var obj = new RhinoObject(++_lastSerial, geometry.Duplicate(), attributes?.Duplicate() ?? new ObjectAttributes());
+            var obj = new RhinoObject(_doc, ++_lastSerial, geometry.Duplicate(), attributes?.Duplicate() ?? new ObjectAttributes());
             _active.Add(obj);
             _doc.OnAdd(obj);
             return obj.Id;
