@@ -38,7 +38,7 @@ namespace JewelKit
         private Button signetCrestButton;
         private Button wearCheckButton;
         private Button weightButton;
-        private Button createMeshButton;   // NEW: 3D printing mesh creation
+        private Button createMeshButton;   // 3D printing mesh creation
         private Label stepStatusLabel;
 
         // ── Stone shape + single gem import ──────────────────────────
@@ -50,7 +50,7 @@ namespace JewelKit
         private StackLayout _gemDiameterSubPanel;
         private StackLayout _gemFancySubPanel;
         private Button placeGemButton;
-        private Button interactiveBezelButton;   // NEW: interactive gem-driven bezel
+        private Button interactiveBezelButton;   // interactive gem-driven bezel
 
         // ── Bezel settings ────────────────────────────────────────────
         private NumericStepper bezelWallInput;
