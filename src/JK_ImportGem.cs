@@ -36,62 +36,60 @@ namespace JewelKit
             else if (shapeOpt == iBaguette) shape = StoneShape.Baguette;
             else shape = StoneShape.Round;
 
-            double dimension, width;
+            double width, length;
             Result res;
-            // For every shape, dimension is the width. Round and Princess copy it into width, and
-            // the others ask for a length.
+            // Round and Princess copy the width into the length, and the others ask for a length.
             switch (shape)
             {
                 case StoneShape.Round:
-                    dimension = 6.0;
-                    res = RhinoGet.GetNumber("Diameter (mm)", false, ref dimension, 0.5, 30.0);
+                    width = 6.0;
+                    res = RhinoGet.GetNumber("Diameter (mm)", false, ref width, 0.5, 30.0);
                     if (res != Result.Success) return res;
                     // A round stone has its diameter passed twice, for example 6 and 6.
-                    width = dimension;
+                    length = width;
                     break;
                 case StoneShape.Princess:
-                    dimension = 5.0;
-                    res = RhinoGet.GetNumber("Width (mm)", false, ref dimension, 0.5, 30.0);
+                    width = 5.0;
+                    res = RhinoGet.GetNumber("Width (mm)", false, ref width, 0.5, 30.0);
                     if (res != Result.Success) return res;
                     // A Princess is square, so a 5 mm width is passed as 5 and 5.
-                    width = dimension;
+                    length = width;
                     break;
                 case StoneShape.Emerald:
-                    dimension = 5.0;
-                    res = RhinoGet.GetNumber("Width (mm)", false, ref dimension, 0.5, 30.0);
+                    width = 5.0;
+                    res = RhinoGet.GetNumber("Width (mm)", false, ref width, 0.5, 30.0);
                     if (res != Result.Success) return res;
-                    // Despite its name, width holds the length here; the default is 7 mm against a
-                    // 5 mm width.
-                    width = 7.0;
-                    res = RhinoGet.GetNumber("Length (mm)", false, ref width, 0.5, 30.0);
+                    // The length defaults to 7 mm against a 5 mm width.
+                    length = 7.0;
+                    res = RhinoGet.GetNumber("Length (mm)", false, ref length, 0.5, 30.0);
                     if (res != Result.Success) return res;
                     break;
                 case StoneShape.Pear:
-                    dimension = 4.0;
-                    res = RhinoGet.GetNumber("Width (mm)", false, ref dimension, 0.5, 30.0);
+                    width = 4.0;
+                    res = RhinoGet.GetNumber("Width (mm)", false, ref width, 0.5, 30.0);
                     if (res != Result.Success) return res;
-                    width = 6.0;
-                    res = RhinoGet.GetNumber("Length (mm)", false, ref width, 0.5, 30.0);
+                    length = 6.0;
+                    res = RhinoGet.GetNumber("Length (mm)", false, ref length, 0.5, 30.0);
                     if (res != Result.Success) return res;
                     break;
                 case StoneShape.Baguette:
-                    dimension = 2.0;
-                    res = RhinoGet.GetNumber("Width (mm)", false, ref dimension, 0.5, 30.0);
+                    width = 2.0;
+                    res = RhinoGet.GetNumber("Width (mm)", false, ref width, 0.5, 30.0);
                     if (res != Result.Success) return res;
-                    width = 4.0;
-                    res = RhinoGet.GetNumber("Length (mm)", false, ref width, 0.5, 30.0);
+                    length = 4.0;
+                    res = RhinoGet.GetNumber("Length (mm)", false, ref length, 0.5, 30.0);
                     if (res != Result.Success) return res;
                     break;
                 default:
                     // Only reached by an enum value none of the cases name; it uses the Round
                     // defaults without asking.
-                    dimension = 6.0;
                     width = 6.0;
+                    length = 6.0;
                     break;
             }
 
             // The gem is always placed at the world origin.
-            var importResult = JewelKitLogic.ImportGem(doc, shape, dimension, width, Point3d.Origin);
+            var importResult = JewelKitLogic.ImportGem(doc, shape, width, length, Point3d.Origin);
 
             if (!importResult.Success)
             {

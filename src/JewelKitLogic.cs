@@ -295,22 +295,22 @@ namespace JewelKit
             var innerWall = Brep.CreateFromLoft(new[] { innerTop, innerBottom },
                 Point3d.Unset, Point3d.Unset, Rhino.Geometry.LoftType.Straight, false);
 
-            var listTotal = new List<Brep>();
-            if (outerWall != null && outerWall.Length > 0) listTotal.AddRange(outerWall);
-            if (innerWall != null && innerWall.Length > 0) listTotal.AddRange(innerWall);
+            var breps = new List<Brep>();
+            if (outerWall != null && outerWall.Length > 0) breps.AddRange(outerWall);
+            if (innerWall != null && innerWall.Length > 0) breps.AddRange(innerWall);
 
             // Cap the ring between outer and inner curves at the top and at the bottom.
             var topRingFace = TryCreatePlanarRingFace(outerTop, innerTop, tol);
             var bottomRingFace = TryCreatePlanarRingFace(outerBottom, innerBottom, tol);
 
-            if (topRingFace != null) listTotal.Add(topRingFace);
-            if (bottomRingFace != null) listTotal.Add(bottomRingFace);
+            if (topRingFace != null) breps.Add(topRingFace);
+            if (bottomRingFace != null) breps.Add(bottomRingFace);
 
             // At least three pieces (two walls and one cap) are needed before a join can close
             // into a solid. Fewer pieces go straight to the fallbacks.
-            if (listTotal.Count >= 3)
+            if (breps.Count >= 3)
             {
-                var joined = Brep.JoinBreps(listTotal, tol);
+                var joined = Brep.JoinBreps(breps, tol);
                 if (joined != null && joined.Length > 0)
                 {
                     // Only the first joined piece is kept. If the caps failed, capping the
@@ -2619,22 +2619,22 @@ namespace JewelKit
             };
 
             // Girdle rail elevation: 30% of the stone height below the table.
-            double topZ = stoneTopZ - stoneHeight * 0.3;
+            double girdleRailZ = stoneTopZ - stoneHeight * 0.3;
 
             // Upper limit for the base rail center: 85% of the stone height below the table.
-            double girdleZ = stoneTopZ - stoneHeight * 0.85;
+            double baseRailMaxZ = stoneTopZ - stoneHeight * 0.85;
 
             double initialClearanceMm = 0.2;
             double clearanceModel = initialClearanceMm * mmScale;
             // The base rail centre is the lower of the 85%-depth level and just under the girdle
             // (girdle plus tube radius minus 0.2 mm).
-            double baseRailZ = Math.Min(girdleZ, stoneGirdleZ + baseSectionRadius - clearanceModel);
+            double baseRailZ = Math.Min(baseRailMaxZ, stoneGirdleZ + baseSectionRadius - clearanceModel);
             double baseRailBottomZ = baseRailZ - baseSectionRadius;
             double baseRailTopZ  = baseRailZ + baseSectionRadius;
 
             // The 2% padding keeps the rail and prongs off the modelled stone surface.
-            double stoneHalfWidthAtGirdle = GetStoneHalfWidthAtZ(topZ) * 1.02;
-            double stoneHalfDepthAtGirdle = GetStoneHalfDepthAtZ(topZ) * 1.02;
+            double stoneHalfWidthAtGirdle = GetStoneHalfWidthAtZ(girdleRailZ) * 1.02;
+            double stoneHalfDepthAtGirdle = GetStoneHalfDepthAtZ(girdleRailZ) * 1.02;
 
             // The girdle rail sits slightly inside the prong line so the prongs grip it.
             double girdleRailHalfWidth = stoneHalfWidthAtGirdle + prongRadius - railEngagementAllowance;
@@ -2666,7 +2666,7 @@ namespace JewelKit
                 StoneBottomZ = stoneBottomZ,
                 StoneHeight = stoneHeight,
                 StoneGirdleZ = stoneGirdleZ,
-                GirdleZ = topZ,
+                GirdleZ = girdleRailZ,
                 GirdleRailMinorRadius = prongSectionRadius,
                 BaseRailZ = baseRailZ,                                      // tube center Z
                 BaseRailBottomZ = baseRailBottomZ,
@@ -2784,10 +2784,10 @@ namespace JewelKit
 
             // Six prongs start at 30°, any other count at 45°. For example, four prongs sit at 45,
             // 135, 225 and 315.
-            double waistSpread = parameters.ProngCount == 6 ? 30.0 : 45.0;
+            double startAngle = parameters.ProngCount == 6 ? 30.0 : 45.0;
             double angleStepDeg = 360.0 / parameters.ProngCount;
 
-            double waistSpreadRad = waistSpread * (Math.PI / 180.0);
+            double startAngleRad = startAngle * (Math.PI / 180.0);
             double angleStepRad = angleStepDeg * (Math.PI / 180.0);
 
             Point3d gemCenter = footprint.Center;
@@ -2795,8 +2795,8 @@ namespace JewelKit
 
             for (int i = 0; i < parameters.ProngCount; i++)
             {
-                double centerAngleDeg = waistSpread + (angleStepDeg * i);
-                double centerAngleRad = waistSpreadRad + (angleStepRad * i);
+                double centerAngleDeg = startAngle + (angleStepDeg * i);
+                double centerAngleRad = startAngleRad + (angleStepRad * i);
 
                 double cosA = Math.Cos(centerAngleRad);
                 double sinA = Math.Sin(centerAngleRad);
@@ -3320,14 +3320,14 @@ namespace JewelKit
 
         private static Point3d GetCrestRailEndPoint(
             Curve faceCurve, Plane facePlane,
-            double railHintX, double targetY_inPlane,
+            double railHintX, double targetYInPlane,
             int preferSideXSign, double tol)
         {
             if (faceCurve == null)
                 return Point3d.Unset;
             // The probe is a long line along plane X at the given plane Y, so it crosses the whole
             // face curve.
-            var probeLine = new Line(facePlane.PointAt(-100000.0, targetY_inPlane), facePlane.PointAt(+100000.0, targetY_inPlane));
+            var probeLine = new Line(facePlane.PointAt(-100000.0, targetYInPlane), facePlane.PointAt(+100000.0, targetYInPlane));
             var intersections = Intersection.CurveLine(faceCurve, probeLine, tol, tol);
             if (intersections == null || intersections.Count == 0)
                 return Point3d.Unset;
@@ -3492,16 +3492,16 @@ namespace JewelKit
             double mmScale = RhinoMath.UnitScale(UnitSystem.Millimeters, doc.ModelUnitSystem);
             double tol = doc.ModelAbsoluteTolerance;
             // Inputs are in mm and scaled to model units here.
-            double widthMmValue  = widthMm  * mmScale;
-            double heightMmValue = heightMm * mmScale;
-            double filletMmValue = filletMm * mmScale;
-            double halfWidth  = widthMmValue  * 0.5;
-            double halfHeight = heightMmValue * 0.5;
+            double widthModel  = widthMm  * mmScale;
+            double heightModel = heightMm * mmScale;
+            double filletModel = filletMm * mmScale;
+            double halfWidth  = widthModel  * 0.5;
+            double halfHeight = heightModel * 0.5;
 
-            double filletRadius = filletMmValue;
+            double filletRadius = filletModel;
             // The fillet is limited to just under half the smaller side. At or below tolerance the
             // unfilleted rectangle is returned.
-            double maxFillet = Math.Max(0.0, 0.5 * Math.Min(widthMmValue, heightMmValue) - tol);
+            double maxFillet = Math.Max(0.0, 0.5 * Math.Min(widthModel, heightModel) - tol);
             if (filletRadius > maxFillet) filletRadius = maxFillet;
 
             var poly = new Polyline(new[]

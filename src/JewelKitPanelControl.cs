@@ -252,8 +252,8 @@ namespace JewelKit
             }
 
             // 「US 7 (17.35 mm)」などの文字列から「(」の手前までを切ってサイズ名を取得
-            int spaceIdx = selected.IndexOf("(");
-            string sizeKey = spaceIdx > 0 ? selected.Substring(0, spaceIdx).Trim() : selected.Trim();
+            int parenIndex = selected.IndexOf("(");
+            string sizeKey = parenIndex > 0 ? selected.Substring(0, parenIndex).Trim() : selected.Trim();
 
             var currentTable = GetActiveRingSizeTable();
             // If the key is not in the active table, for example because the system was switched
@@ -877,14 +877,14 @@ namespace JewelKit
             }
 
             // CHECK 4: Wearability/comfort after 3D printing and casting
-            bool wearabilitOk = false;
-            if (RhinoGet.GetBool("Checklist 4/4: After 3D printing + casting, is wearability/comfort ensured?", false, "No", "Yes", ref wearabilitOk) != Rhino.Commands.Result.Success)
+            bool wearabilityOk = false;
+            if (RhinoGet.GetBool("Checklist 4/4: After 3D printing + casting, is wearability/comfort ensured?", false, "No", "Yes", ref wearabilityOk) != Rhino.Commands.Result.Success)
             {
                 RhinoApp.WriteLine("JewelKit: Checklist cancelled.");
                 return;
             }
 
-            if (!wearabilitOk)
+            if (!wearabilityOk)
             {
                 failedItems.Add("Wearability not confirmed");
             }
@@ -911,7 +911,7 @@ namespace JewelKit
             RhinoApp.WriteLine($" 3. Sharp edges checked: {(sharpEdgesCheckedOk ? "YES" : "NO")}");
 
             // Check 4 result
-            RhinoApp.WriteLine($" 4. Wearability confirmed: {(wearabilitOk ? "YES" : "NO")}");
+            RhinoApp.WriteLine($" 4. Wearability confirmed: {(wearabilityOk ? "YES" : "NO")}");
 
             RhinoApp.WriteLine("-----------------------------------------");
 
@@ -985,11 +985,11 @@ namespace JewelKit
 
             Guid id = getObj.Object(0).ObjectId;
 
-            var objRef = doc.Objects.FindId(id);
-            if (objRef != null)
+            var measuredObj = doc.Objects.FindId(id);
+            if (measuredObj != null)
             {
                 // The measured object is selected so it stays highlighted while the result prints.
-                objRef.Select(true);
+                measuredObj.Select(true);
             }
 
             doc.Views.Redraw();
@@ -1263,11 +1263,10 @@ namespace JewelKit
                 return nurbs0;
             }
 
-            // VectorAngle returns the full apex angle between the two unit sides even though the
-            // name says half; the fallback below turns the peak into a sharp corner when that
-            // angle is under one degree.
-            double halfApex = Vector3d.VectorAngle(vLeft, vRight);
-            if (halfApex < RhinoMath.ToRadians(1.0))
+            // VectorAngle returns the full apex angle between the two unit sides; the fallback
+            // below turns the peak into a sharp corner when that angle is under one degree.
+            double apexAngle = Vector3d.VectorAngle(vLeft, vRight);
+            if (apexAngle < RhinoMath.ToRadians(1.0))
             {
                 var poly0 = new Polyline(new[] { leftBottom, peak, rightBottom, leftBottom });
                 var nurbs0 = poly0.ToNurbsCurve();
@@ -1276,9 +1275,9 @@ namespace JewelKit
             }
 
             // Half the apex angle is the angle between each side and the bisector, so the tangent
-            // points sit bevel / tan(halfApex/2) from the peak. For a 2.4 wide, 1.6 thick profile
+            // points sit bevel / tan(apexAngle/2) from the peak. For a 2.4 wide, 1.6 thick profile
             // the apex angle is about 73.7°, so d is about 0.1 / tan(36.9°), roughly 0.13.
-            double d = bevel / Math.Tan(halfApex * 0.5);
+            double d = bevel / Math.Tan(apexAngle * 0.5);
 
             Point3d leftCut = peak + vLeft * d;
             Point3d rightCut = peak + vRight * d;
@@ -1288,7 +1287,7 @@ namespace JewelKit
             if (!bis.Unitize()) bis = -Vector3d.YAxis;
 
             // Distance to bevel center
-            double dMid = bevel / Math.Sin(halfApex * 0.5);
+            double dMid = bevel / Math.Sin(apexAngle * 0.5);
             Point3d center = peak + bis * dMid;
 
             // Fillet curve between cut points
@@ -1486,15 +1485,15 @@ namespace JewelKit
             var doc = RhinoDoc.ActiveDoc;
             if (doc == null) return false;
 
-            var lastProfileObj = doc.Objects.FindByLayer("JK_Profiles");
-            if (lastProfileObj == null || lastProfileObj.Length == 0)
+            var profileObjs = doc.Objects.FindByLayer("JK_Profiles");
+            if (profileObjs == null || profileObjs.Length == 0)
                 return false;
 
-            for (int i = lastProfileObj.Length - 1; i >= 0; i--)
+            for (int i = profileObjs.Length - 1; i >= 0; i--)
             {
-                if (lastProfileObj[i].Geometry is Curve c && c.IsValid)
+                if (profileObjs[i].Geometry is Curve c && c.IsValid)
                 {
-                    profileName = lastProfileObj[i].Attributes.Name ?? "JK_Profile";
+                    profileName = profileObjs[i].Attributes.Name ?? "JK_Profile";
                     return true;
                 }
             }
@@ -1885,7 +1884,7 @@ namespace JewelKit
             };
             cutHoleButton.Click += CutHoleButton_Click;
 
-            var signetBoolButton = new GroupBox
+            var signetBuilderBox = new GroupBox
             {
                 Text = "Signet Builder",
                 Padding = new Padding(signetBoxPadding),
@@ -1963,7 +1962,7 @@ namespace JewelKit
                 Items =
                 {
                     new StackLayoutItem(signetGroup, expand: true),
-                    new StackLayoutItem(signetBoolButton, expand: true),
+                    new StackLayoutItem(signetBuilderBox, expand: true),
                     new StackLayoutItem(analysisBox, expand: true)
                 }
             };
@@ -2287,7 +2286,7 @@ namespace JewelKit
         // Simple modal dialog for picking the metal used in weight estimation
         private sealed class WeightMaterialDialog : Dialog<WeightMaterial?>
         {
-            private readonly DropDown _dd;
+            private readonly DropDown _materialDropDown;
 
             public WeightMaterialDialog()
             {
@@ -2306,7 +2305,7 @@ namespace JewelKit
                 materialDropDown.Items.Add("24ct Fine Gold");
                 materialDropDown.Items.Add("Platinum 950");
                 materialDropDown.SelectedIndex = 0;
-                _dd = materialDropDown;
+                _materialDropDown = materialDropDown;
 
                 var okButton = new Button { Text = "OK" };
                 okButton.Click += (s, e) =>
@@ -2324,7 +2323,7 @@ namespace JewelKit
 
                 var layout = new StackLayout { Spacing = 8 };
                 layout.Items.Add(new Label { Text = "Material" });
-                layout.Items.Add(_dd);
+                layout.Items.Add(_materialDropDown);
                 layout.Items.Add(new StackLayout
                 {
                     Orientation = Orientation.Horizontal,
@@ -2340,7 +2339,7 @@ namespace JewelKit
             /// </summary>
             private WeightMaterial? SelectedMaterial()
             {
-                switch (_dd.SelectedIndex)
+                switch (_materialDropDown.SelectedIndex)
                 {
                     case 0: return WeightMaterial.Silver925;
                     case 1: return WeightMaterial.Gold9ctYG;
