@@ -33,7 +33,6 @@ namespace JewelKit
                 return Result.Cancel;
 
             // Prompt for offset distance (how far to move the mesh from original)
-            var offsetMm = 5.0; // default 5mm
             var goOffset = new GetNumber();
             goOffset.SetCommandPrompt("Offset distance in mm (gap between original and mesh)");
             goOffset.SetDefaultNumber(5);
@@ -43,9 +42,7 @@ namespace JewelKit
             goOffset.Get();
             if (goOffset.CommandResult() != Result.Success)
                 return goOffset.CommandResult();
-            // The number replaces the 5 mm default set above, so that default only holds if this
-            // line is skipped.
-            offsetMm = goOffset.Number();
+            var offsetMm = goOffset.Number();
 
             var successCount = 0;
 

@@ -1217,12 +1217,10 @@ namespace JewelKit
             if (!bbox.IsValid)
                 return OperationResult<Guid>.Fail("Could not compute bounding box for gem.");
 
-            double dimX = bbox.Max.X - bbox.Min.X;
-            double dimY = bbox.Max.Y - bbox.Min.Y;
             // Width is the X extent and depth the Y extent, as the builders lay them out.
             // Axis-aligned stones are assumed.
-            double gemWidth = dimX;
-            double gemDepth = dimY;
+            double gemWidth = bbox.Max.X - bbox.Min.X;
+            double gemDepth = bbox.Max.Y - bbox.Min.Y;
             double gemHeight = bbox.Max.Z - bbox.Min.Z;
             var gemCenter = bbox.Center;
 
@@ -3494,11 +3492,10 @@ namespace JewelKit
             // Inputs are in mm and scaled to model units here.
             double widthModel  = widthMm  * mmScale;
             double heightModel = heightMm * mmScale;
-            double filletModel = filletMm * mmScale;
+            double filletRadius = filletMm * mmScale;
             double halfWidth  = widthModel  * 0.5;
             double halfHeight = heightModel * 0.5;
 
-            double filletRadius = filletModel;
             // The fillet is limited to just under half the smaller side. At or below tolerance the
             // unfilleted rectangle is returned.
             double maxFillet = Math.Max(0.0, 0.5 * Math.Min(widthModel, heightModel) - tol);

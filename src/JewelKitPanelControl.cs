@@ -937,13 +937,10 @@ namespace JewelKit
             if (doc == null) return;
 
             // Ask user to pick material using a dropdown dialog
-            var material = WeightMaterial.Silver925; // default
-            // The value set above is replaced by the dialog result; cancelling returns null and
-            // the method exits.
             var dlg = new WeightMaterialDialog();
             var selected = dlg.ShowModal(RhinoEtoApp.MainWindow);
             if (selected == null) return; // cancelled
-            material = selected.Value;
+            var material = selected.Value;
 
             // Map to density table
             double density;
@@ -1198,14 +1195,12 @@ namespace JewelKit
             // Rectangle profiles get 0.2 corner fillets, and the knife edge is rebuilt to the
             // requested thickness after its peak is rounded. Any other type falls back to
             // half-round.
-            Curve curve = type switch
+            return type switch
             {
                 ProfileType.Rectangle => FilletAllCorners(CreateRectangleProfile(plane, width, thickness), 0.2),
                 ProfileType.KnifeEdge => AdjustProfileThickness(plane, CreateKnifeEdgeProfileSoft(plane, width, thickness), thickness), // use soft knife edge to avoid hard sharp edges
                 _ => CreateHalfRoundProfileSimple(plane, width, thickness)
             };
-
-            return curve;
         }
 
         private Curve CreateRectangleProfile(Plane plane, double width, double thickness)
@@ -2260,7 +2255,7 @@ namespace JewelKit
             var shape = GetSelectedStoneShape(gemShapeInput);
             bool isRound = shape == StoneShape.Round;
             // Round stones show the diameter stepper; every other shape shows length and width.
-            _gemDimPanel.Content = isRound ? (Control)_gemDiameterSubPanel : _gemFancySubPanel;
+            _gemDimPanel.Content = isRound ? _gemDiameterSubPanel : _gemFancySubPanel;
 
             // Set typical defaults per shape
             if (isRound)
