@@ -22,15 +22,15 @@ namespace JewelKit
                 return OperationResult<bool>.Fail("Wall thickness must be greater than zero.");
             }
 
-            if (p.WallMm < 0.2 || p.WallMm > 3)
+            if (p.WallMm < Constants.DefaultBezelWallMinMm || p.WallMm > Constants.DefaultBezelWallMaxMm)
             {
                 return OperationResult<bool>.Fail($"Wall thickness {p.WallMm:F2} mm is outside the valid range (0.2–3.0 mm).");
             }
 
             // Gap may be negative (interference fit) but not beyond -0.3 mm.
-            if (p.GapMm < -0.3)
+            if (p.GapMm < Constants.BezelGapMinMm)
             {
-                return OperationResult<bool>.Fail($"Gap {p.GapMm:F2} mm is below the minimum ({-0.3} mm).");
+                return OperationResult<bool>.Fail($"Gap {p.GapMm:F2} mm is below the minimum ({Constants.BezelGapMinMm} mm).");
             }
 
             // Gap magnitude cannot exceed wall thickness (bezel inner diameter must remain positive).

@@ -11,7 +11,7 @@ namespace JewelKit
         public SignetType SignetType { get; set; }
 
         /// <summary>Gets or sets the ring diameter in millimeters.</summary>
-        public double RingDiameterMm { get; set; } = 16.9;
+        public double RingDiameterMm { get; set; } = Constants.DefaultRingDiameterMm;
 
         /// <summary>Gets or sets the face width in millimeters (typically 12 mm).</summary>
         public double FaceWidthMm { get; set; } = 12;
@@ -26,6 +26,6 @@ namespace JewelKit
         public double BottomOffsetMm { get; set; } = 1.6;
 
         /// <summary>Gets or sets the fillet radius for rectangular signet in millimeters.</summary>
-        public double FilletMm { get; set; } = 0.25;
+        public double FilletMm { get; set; } = Constants.DefaultFilletMm;
     }
 }

@@ -8,6 +8,6 @@ namespace JewelKit
     public sealed class CutterParameters
     {
         /// <summary>Gets or sets the cutter length in millimeters (valid range 5–100 mm).</summary>
-        public double LengthMm { get; set; } = 20.0;
+        public double LengthMm { get; set; } = Constants.DefaultCutterLengthMm;
     }
 }

@@ -65,16 +65,16 @@ namespace JewelKit
             }
 
             // Wall thickness
-            var wall = 0.6; // mm default
+            var wall = Constants.DefaultBezelWallMm;
             // Limits are 0.2 to 3 mm; values outside are refused by the prompt.
-            var r = RhinoGet.GetNumber("Bezel wall thickness (mm)", false, ref wall, 0.2, 3);
+            var r = RhinoGet.GetNumber("Bezel wall thickness (mm)", false, ref wall, Constants.DefaultBezelWallMinMm, Constants.DefaultBezelWallMaxMm);
             if (r != Result.Success) return r;
 
             // Gap
-            var gap = 0.08; // mm — small gap between stone and bezel wall
+            var gap = Constants.DefaultBezelGapMm; // small gap between stone and bezel wall
             // Range -0.3 to 1.0 mm; a negative gap makes the cup smaller than the stone so the
             // girdle sits in the wall.
-            r = RhinoGet.GetNumber("Per-side gap (mm) — negative embeds stone girdle into bezel wall", false, ref gap, -0.3, 1.0);
+            r = RhinoGet.GetNumber("Per-side gap (mm) — negative embeds stone girdle into bezel wall", false, ref gap, Constants.BezelGapMinMm, 1.0);
             if (r != Result.Success) return r;
 
             // Bezel height

@@ -16,7 +16,7 @@ namespace JewelKit
         {
             var go = new GetNumber();
             go.SetCommandPrompt("Cutter cylinder length in mm");
-            go.SetDefaultNumber(20);
+            go.SetDefaultNumber(Constants.DefaultCutterLengthMm);
             // The false arguments make the limits inclusive, so 5 and 100 mm are both accepted.
             go.SetLowerLimit(5, false);
             go.SetUpperLimit(100, false);

@@ -35,7 +35,7 @@ namespace JewelKit
             // Prompt for offset distance (how far to move the mesh from original)
             var goOffset = new GetNumber();
             goOffset.SetCommandPrompt("Offset distance in mm (gap between original and mesh)");
-            goOffset.SetDefaultNumber(5);
+            goOffset.SetDefaultNumber(Constants.DefaultMeshOffsetMm);
             // Zero is allowed and places the mesh with no gap from the source object.
             goOffset.SetLowerLimit(0, false);
             goOffset.SetUpperLimit(50, false);

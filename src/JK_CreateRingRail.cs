@@ -20,7 +20,7 @@ namespace JewelKit
             go.SetCommandPrompt("Ring inner diameter in mm");
             // 16.9 mm is the value shown when the prompt opens; any inner diameter from 10 to 25
             // mm is accepted.
-            go.SetDefaultNumber(16.9);
+            go.SetDefaultNumber(Constants.DefaultRingDiameterMm);
             go.SetLowerLimit(10, false);
             go.SetUpperLimit(25, false);
             go.Get();

@@ -38,7 +38,7 @@ namespace JewelKit
             // Get width
             var goWidth = new GetNumber();
             goWidth.SetCommandPrompt("Profile width in mm");
-            goWidth.SetDefaultNumber(2.4);
+            goWidth.SetDefaultNumber(Constants.DefaultWidthMm);
             // Width 1 to 15 mm; thickness below is 0.5 to 10 mm. The two are not checked against
             // each other.
             goWidth.SetLowerLimit(1, false);
@@ -53,7 +53,7 @@ namespace JewelKit
             // Get thickness
             var goThick = new GetNumber();
             goThick.SetCommandPrompt("Profile thickness in mm");
-            goThick.SetDefaultNumber(1.6);
+            goThick.SetDefaultNumber(Constants.DefaultThicknessMm);
             goThick.SetLowerLimit(0.5, false);
             goThick.SetUpperLimit(10, false);
             goThick.Get();

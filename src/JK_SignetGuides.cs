@@ -77,12 +77,12 @@ namespace JewelKit
             var offset = goOffset.Number();
 
             // Fillet (Rectangle only)
-            var fillet = 0.25;
+            var fillet = Constants.DefaultFilletMm;
             if (signetType == SignetType.Rectangle)
             {
                 var goFillet = new GetNumber();
                 goFillet.SetCommandPrompt("Corner fillet (mm) (rounded corners)");
-                goFillet.SetDefaultNumber(0.25);
+                goFillet.SetDefaultNumber(Constants.DefaultFilletMm);
                 // Zero is allowed and gives sharp corners.
                 goFillet.SetLowerLimit(0.0, false);
                 goFillet.SetUpperLimit(5, false);

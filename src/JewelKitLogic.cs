@@ -1502,7 +1502,7 @@ namespace JewelKit
         }
 
         /// <summary>Compatibility wrapper returning only the cutter id.</summary>
-        public static Guid CreateCutter(RhinoDoc doc, double lengthMm = 20.0)
+        public static Guid CreateCutter(RhinoDoc doc, double lengthMm = Constants.DefaultCutterLengthMm)
         {
             // Legacy signature: failure collapses to Guid.Empty.
             var result = CreateCutter(doc, new CutterParameters { LengthMm = lengthMm });
@@ -1836,7 +1836,7 @@ namespace JewelKit
         }
 
         /// <summary>Compatibility wrapper returning only the mesh id.</summary>
-        public static Guid CreatePrintMesh(RhinoDoc doc, Guid brepId, double offsetMm = 5.0)
+        public static Guid CreatePrintMesh(RhinoDoc doc, Guid brepId, double offsetMm = Constants.DefaultMeshOffsetMm)
         {
             // Legacy signature: failure collapses to Guid.Empty.
             var result = CreatePrintMesh(doc, new PrintMeshParameters { SourceObjectId = brepId, OffsetMm = offsetMm });
@@ -3600,7 +3600,7 @@ namespace JewelKit
 
         public static int CreateSignetRectGuides(RhinoDoc doc,
             double bottomOffsetMm, double faceWidthMm, double faceHeightMm, double faceOffsetMm,
-            double filletMm = 0.25)
+            double filletMm = Constants.DefaultFilletMm)
         {
             if (doc == null)
                 return 0;

@@ -154,7 +154,7 @@ namespace JewelKit
 
             var parameters = new CutterParameters
             {
-                LengthMm = 20
+                LengthMm = Constants.DefaultCutterLengthMm
             };
 
             uint undoRecord = doc.BeginUndoRecord("JewelKit Create Cutter");
@@ -417,7 +417,7 @@ namespace JewelKit
                 return;
             }
 
-            double filletRadius = 0.25;
+            double filletRadius = Constants.DefaultFilletMm;
             if (RhinoGet.GetNumber("Corner fillet (mm) (rounded corners)", false, ref filletRadius) != Rhino.Commands.Result.Success)
             {
                 return;
@@ -569,7 +569,7 @@ namespace JewelKit
                     var parameters = new PrintMeshParameters
                     {
                         SourceObjectId = selectedId,
-                        OffsetMm = 5.0
+                        OffsetMm = Constants.DefaultMeshOffsetMm
                     };
 
                     // Each object that fails is skipped without a message; only the total of
@@ -1647,8 +1647,8 @@ namespace JewelKit
             }
             profileTypeInput.SelectedIndex = 0;
 
-            widthInput = new NumericStepper { Width = numericWidth, Height = 22, MinValue = 1.0, MaxValue = 15.0, Increment = 0.1, DecimalPlaces = 2, Value = 2.4, Font = StandardFont };
-            thicknessInput = new NumericStepper { Width = numericWidth, Height = 22, MinValue = 0.5, MaxValue = 10.0, Increment = 0.1, DecimalPlaces = 2, Value = 1.6, Font = StandardFont };
+            widthInput = new NumericStepper { Width = numericWidth, Height = 22, MinValue = 1.0, MaxValue = 15.0, Increment = 0.1, DecimalPlaces = 2, Value = Constants.DefaultWidthMm, Font = StandardFont };
+            thicknessInput = new NumericStepper { Width = numericWidth, Height = 22, MinValue = 0.5, MaxValue = 10.0, Increment = 0.1, DecimalPlaces = 2, Value = Constants.DefaultThicknessMm, Font = StandardFont };
 
             bottomProfileTypeInput = new ComboBox { Width = profileComboWidth, Height = 22, Font = StandardFont };
             foreach (ProfileType type in Enum.GetValues(typeof(ProfileType)))
@@ -1659,8 +1659,8 @@ namespace JewelKit
             // values as the taper target for the shank.
             bottomProfileTypeInput.SelectedIndex = 0;
 
-            bottomWidthInput = new NumericStepper { Width = numericWidth, Height = 22, MinValue = 1.0, MaxValue = 15.0, Increment = 0.1, DecimalPlaces = 2, Value = 4.0, Font = StandardFont, ToolTip = "Shank Bottom parameters for tapered shank." };
-            bottomThicknessInput = new NumericStepper { Width = numericWidth, Height = 22, MinValue = 0.5, MaxValue = 10.0, Increment = 0.1, DecimalPlaces = 2, Value = 2.0, Font = StandardFont, ToolTip = "Shank Bottom parameters for tapered shank." };
+            bottomWidthInput = new NumericStepper { Width = numericWidth, Height = 22, MinValue = 1.0, MaxValue = 15.0, Increment = 0.1, DecimalPlaces = 2, Value = Constants.DefaultBottomWidthMm, Font = StandardFont, ToolTip = "Shank Bottom parameters for tapered shank." };
+            bottomThicknessInput = new NumericStepper { Width = numericWidth, Height = 22, MinValue = 0.5, MaxValue = 10.0, Increment = 0.1, DecimalPlaces = 2, Value = Constants.DefaultBottomThickMm, Font = StandardFont, ToolTip = "Shank Bottom parameters for tapered shank." };
 
             var sizeApplyButton = new Button
             {
@@ -2048,10 +2048,10 @@ namespace JewelKit
             interactiveBezelButton.Click += BezelButton_Click;
 
             // ── Bezel settings ──────────────────────────────────────────
-            bezelWallInput = new NumericStepper { Width = 48, Height = 22, MinValue = 0.2, MaxValue = 3.0, Increment = 0.1, DecimalPlaces = 2, Value = 0.6, Font = StandardFont, ToolTip = "Wall thickness (mm)" };
+            bezelWallInput = new NumericStepper { Width = 48, Height = 22, MinValue = Constants.DefaultBezelWallMinMm, MaxValue = Constants.DefaultBezelWallMaxMm, Increment = 0.1, DecimalPlaces = 2, Value = Constants.DefaultBezelWallMm, Font = StandardFont, ToolTip = "Wall thickness (mm)" };
             // A negative gap embeds the stone girdle into the bezel wall, as the tooltip says; the
             // range is −0.3 to 1.0 mm.
-            bezelGapInput = new NumericStepper { Width = 48, Height = 22, MinValue = -0.3, MaxValue = 1.0, Increment = 0.02, DecimalPlaces = 2, Value = 0.08, Font = StandardFont, ToolTip = "Per-side gap (mm) — negative embeds stone girdle into bezel wall" };
+            bezelGapInput = new NumericStepper { Width = 48, Height = 22, MinValue = Constants.BezelGapMinMm, MaxValue = 1.0, Increment = 0.02, DecimalPlaces = 2, Value = Constants.DefaultBezelGapMm, Font = StandardFont, ToolTip = "Per-side gap (mm) — negative embeds stone girdle into bezel wall" };
             bezelAutoHeightCheck = new CheckBox { Text = "Auto Height", Checked = true, Font = StandardFont, ToolTip = "Auto-calculate bezel height from gem bounding box." };
             bezelHeightInput = new NumericStepper { Width = 48, Height = 22, MinValue = 0.5, MaxValue = 15.0, Increment = 0.5, DecimalPlaces = 1, Value = 3.0, Font = StandardFont, ToolTip = "Manual bezel height (mm)", Enabled = false };
 
@@ -2117,8 +2117,8 @@ namespace JewelKit
             prongCountInput.Items.Add("6");
             prongCountInput.SelectedIndex = 1;
 
-            prongDiameterInput = new NumericStepper { Width = 48, Height = 22, MinValue = 0.3, MaxValue = 2.0, Increment = 0.1, DecimalPlaces = 2, Value = 0.8, Font = StandardFont, ToolTip = "Prong diameter (mm)" };
-            prongHeightInput = new NumericStepper { Width = 48, Height = 22, MinValue = 1.0, MaxValue = 8.0, Increment = 0.5, DecimalPlaces = 1, Value = 3.5, Font = StandardFont, ToolTip = "Prong height (mm)" };
+            prongDiameterInput = new NumericStepper { Width = 48, Height = 22, MinValue = 0.3, MaxValue = 2.0, Increment = 0.1, DecimalPlaces = 2, Value = Constants.DefaultProngDiameterMm, Font = StandardFont, ToolTip = "Prong diameter (mm)" };
+            prongHeightInput = new NumericStepper { Width = 48, Height = 22, MinValue = 1.0, MaxValue = 8.0, Increment = 0.5, DecimalPlaces = 1, Value = Constants.DefaultProngHeightMm, Font = StandardFont, ToolTip = "Prong height (mm)" };
 
             createProngsButton = new Button
             {

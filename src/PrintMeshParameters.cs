@@ -12,6 +12,6 @@ namespace JewelKit
         public Guid SourceObjectId { get; set; }
 
         /// <summary>Gets or sets the offset distance in millimeters.</summary>
-        public double OffsetMm { get; set; } = 5.0;
+        public double OffsetMm { get; set; } = Constants.DefaultMeshOffsetMm;
     }
 }

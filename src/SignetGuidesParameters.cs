@@ -23,6 +23,6 @@ namespace JewelKit
         public double FaceOffsetMm { get; set; } = 4.0;
 
         /// <summary>Gets or sets the fillet radius in millimeters (rectangular guides only).</summary>
-        public double FilletMm { get; set; } = 0.25;
+        public double FilletMm { get; set; } = Constants.DefaultFilletMm;
     }
 }
