@@ -21,7 +21,6 @@ namespace JewelKit.Commands
         protected override Result RunCommand(RhinoDoc doc, RunMode mode)
         {
             // Native object pick: lets the user pick the ring / model to check.
-            // GroupSelect picks whole groups, so grouped parts are checked together.
             var go = new GetObject();
             go.SetCommandPrompt("Select objects for pre-print check");
             go.GeometryFilter = ObjectType.AnyObject;
